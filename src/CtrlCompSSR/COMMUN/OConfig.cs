@@ -1,0 +1,15 @@
+namespace CtrlCompSSR.COMMUN
+{
+    using System.Reflection;
+
+    public class OConfig
+    {
+        public static string AssemblyVersion
+        {
+            get
+            {
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString().Substring(0, 5);
+            }
+        }
+    }
+}
