@@ -10,6 +10,17 @@ namespace CtrlCompSSR.COMMUN
         public int iNumSeqRHS;
         public string sCode_Err;
 
+        //semaine, ligne du fichier et indicateur d'erreur ignorée
+        public int iNumSem;
+        public long Ligne;
+        public int iNO_IGNR;
+
+        //commentaire et valeurs comparées par le contrôle
+        public string sCom;
+        public string sChampCalcul1;
+        public string sChampCalcul2;
+        public string sValeurAttendu;
+
         /// <summary>
         /// Methode qui permet de vérifier que deux erreurs sur le même séjour ne sont pas identique
         /// cas survenant dans la cohérence des sous séquence

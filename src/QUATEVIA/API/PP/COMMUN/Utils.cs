@@ -13,6 +13,16 @@ namespace QUATEVIA.API.PP.COMMUN
         public static System.Globalization.CultureInfo DATE_PROVIDER = System.Globalization.CultureInfo.InvariantCulture;
 
         /// <summary>
+        /// Types d'hospitalisation (RHS position 94) incompatibles entre deux séjours d'un patient :
+        /// deux séjours à temps complet ne peuvent se chevaucher, un séjour à temps complet et un
+        /// séjour à temps partiel ne peuvent partager un jour de présence.
+        /// </summary>
+        public static List<string> DATE_DEB_COMP = new List<string> { "1" };
+        public static List<string> DATE_DEB_INCOMP = new List<string> { "1" };
+        public static List<string> INTER_COMP = new List<string> { "1" };
+        public static List<string> INTER_INCOMP = new List<string> { "2", "3" };
+
+        /// <summary>
         /// Seeding with the current millisecond gives only 1000 possible sequences.
         /// </summary>
         static Random random = new Random(DateTime.Now.Millisecond);

@@ -211,156 +211,31 @@ namespace QUATEVIA.API.PP.SSR
         {
             try
             {
-                // The header text is appended, not assigned, so every load adds one more block to
-                // both logs.
-                sNomLogD += "-------------------------------------------" + Environment.NewLine;
-                sNomLogD += "FINESS : " + _finess + Environment.NewLine;
-                sNomLogD += "ANNEE : " + _year + Environment.NewLine;
-                sNomLogD += "PERIODE : " + _period.ToString() + Environment.NewLine;
-
-                sNomLogG += "-------------------------------------------" + Environment.NewLine;
-                sNomLogG += "FINESS : " + _finess + Environment.NewLine;
-                sNomLogG += "ANNEE : " + _year + Environment.NewLine;
-                sNomLogG += "PERIODE : " + _period.ToString() + Environment.NewLine;
-
                 // Each table is loaded only while it is null, so calling again after a load reuses
                 // the data already read. Dispose resets the tables so the next call reads the
                 // files again.
                 if (_TRA == null)
                 {
                     // Charger les séjours d'un fichier TRA
-                    var _lstInfosTRA = File.ReadAllLines(TraFile, Encoding.Default).Select(line =>
-                    {
-                        var liste = line.Split(';');
-                        // 25 or more fields take the parse branch; any shorter line yields an
-                        // empty InfosTRA, so a blank or truncated line still becomes one array
-                        // entry instead of being dropped.
-                        if (liste.Length >= 25 || liste.Length >= 42)
-                        {
-                            return new InfosTRA
-                            {
-                                Finess = liste[0].ToString(),
-                                NumOGC = liste[1].ToString(),
-                                NumFacture = liste[2].ToString(),
-                                NumSej = liste[3].ToString(),
-                                dtNaissance = DateTime.ParseExact(liste[4].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture),
-                                Sexe = liste[5].ToString(),
-                                CP = liste[6].ToString(),
-                                Commune = liste[7].ToString(),
-                                iRecom = int.Parse(liste[8].ToString()),
-                                iRecex = int.Parse(liste[9].ToString()),
-                                iPlace = int.Parse(liste[10].ToString()),
-                                dtEntree = DateTime.ParseExact(liste[14].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture),
-                                dtSortie = DateTime.ParseExact(liste[15].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture),
-                                iEtatFac = int.Parse(liste[16].ToString()),
-                                iMotifSortie = int.Parse(liste[17].ToString()),
-                                iFacturation = int.Parse(liste[18].ToString()),
-                                iNbSeances = int.Parse(liste[19].ToString()),
-                                Message = liste[23].ToString(),
-                                Age = CalculAge(DateTime.ParseExact(liste[4].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture), DateTime.ParseExact(liste[14].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture)),
-                                ETAPE = liste[20].ToString(),
-                                DASRI = liste[21].ToString(),
-                                NbJourAbs = int.Parse(liste[1].ToString())
-                            };
-                        }
-                        else
-                        {
-                            return new InfosTRA();
-                        }
-                    });
+                    var _lstInfosTRA = File.ReadAllLines(TraFile, Encoding.Default).Select(line => InfosTRA.Parse(line));
 
-                    // OfType only filters by type, and every lambda branch returns an InfosTRA, so
-                    // _TRA holds one element per line of the file, empty records included.
+                    // One InfosTRA per line of the file; a line too short for its fields stops the
+                    // load.
                     _TRA = _lstInfosTRA.OfType<InfosTRA>().ToArray();
                 }
                 if (_ANO == null)
                 {
                     // Charger les anomalies
-                    var _lstANO = File.ReadAllLines(AnoFile, Encoding.Default).Select(line =>
-                    {
-                        var liste = line.Split(';');
-                        // A line needs at least 7 fields, because field 6 is read as the
-                        // modification date.
-                        if (liste.Length > 6)
-                        {
-                            return new InfosANO
-                            {
-                                iAnomalie = int.Parse(liste[0].ToString()),
-                                sChamp = liste[1].ToString().Trim().Trim(new System.Char[] { '=' }),
-                                sChampIndex = liste[2].ToString(),
-                                sValIndex = liste[3].ToString(),
-                                sSource = liste[4].ToString(),
-                                iValeur = liste[5].ToString().Trim().Trim(new System.Char[] { '=' }),
-                                dtModif = DateTime.ParseExact(liste[6].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture),
-                            };
-                        }
-                        else
-                        {
-                            return new InfosANO();
-                        }
-                    });
+                    var _lstANO = File.ReadAllLines(AnoFile, Encoding.Default).Select(line => InfosANO.Parse(line));
                     _ANO = _lstANO.OfType<InfosANO>().ToArray();
                 }
                 if (_RHS == null)
                 {
                     // This runs before any RHS record is built, on every load where _RHS is null.
                     InfosRHS.Init();
-                    var _lstInfosRHS = File.ReadAllLines(RHSFile, Encoding.Default).Select(line =>
-                    {
-                        var liste = line.Split(';');
-                        // Only lines of 90 or more fields are parsed; shorter ones become empty
-                        // InfosRHS entries that keep a null NumSej.
-                        if (liste.Length >= 90)
-                        {
-                            return new InfosRHS
-                            {
-                                NumSej = liste[0].ToString(),
-                                NumRSS = int.Parse(liste[1].ToString()),
-                                NumSeqRHS = int.Parse(liste[2].ToString()),
-                                NumSeqAnnee = int.Parse(liste[3].ToString()),
-                                NumFinesset = liste[4].ToString(),
-                                DateActivite = DateTime.ParseExact(liste[5].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture),
-                                DateSortie = DateTime.ParseExact(liste[10].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture),
-                                ModeSortie = int.Parse(liste[11].ToString()),
-                                DestSortie = int.Parse(liste[12].ToString()),
-                                Place02 = int.Parse(liste[24].ToString()),
-                                NumAutorisation = liste[29].ToString(),
-                                Place19 = int.Parse(liste[31].ToString()),
-                                Place24 = int.Parse(liste[33].ToString()),
-                                Place26 = int.Parse(liste[34].ToString()),
-                                Place27 = int.Parse(liste[35].ToString()),
-                                Place28 = int.Parse(liste[36].ToString()),
-                                DateNaissance = DateTime.ParseExact(liste[47].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture),
-                                TypeActivite = int.Parse(liste[60].ToString()),
-                                TypeOperation = int.Parse(liste[61].ToString()),
-
-                                Pivot = int.Parse(liste[64].ToString()),
-                                Sexe = int.Parse(liste[50].ToString()),
-                                CPCommune = liste[48].ToString(),
-                                DP = liste[68].ToString(),
-                                DR = liste[69].ToString(),
-                                Nb2000 = string.IsNullOrEmpty(liste[71].ToString()) ? 0 : int.Parse(liste[71].ToString()),
-                                Age = CalculAge(DateTime.ParseExact(liste[47].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture), DateTime.ParseExact(liste[5].ToString(), @"yyyyMMdd", CultureInfo.InvariantCulture)),
-                                ModeEntree = int.Parse(liste[7].ToString()),
-                                ModeEntreeModalite = int.Parse(liste[52].ToString()),
-                                SourceEntree = int.Parse(liste[8].ToString()),
-                                ProvenancePatient = liste[75].ToString(),
-                                StatutMedical = liste[26].ToString(),
-                                NumDossier = liste[13].ToString(),
-                                DPJ = liste[72].ToString(),
-                                DixNv = int.Parse(liste[40].ToString()),
-                                CdArrond = liste[67].ToString(),
-                                Info36 = int.Parse(liste[73].ToString()),
-                                Info37 = int.Parse(liste[78].ToString()),
-                                Info38 = int.Parse(liste[79].ToString()),
-                                DateEntree = liste[5].ToString(),
-                            };
-                        }
-                        else
-                        {
-                            return new InfosRHS();
-                        }
-                    });
+                    // A line too short for its declared acts gives an empty InfosRHS that keeps a
+                    // null sNumSej and joins nothing.
+                    var _lstInfosRHS = File.ReadAllLines(RHSFile, Encoding.Default).Select(line => InfosRHS.Parse(line));
 
                     _RHS = _lstInfosRHS.OfType<InfosRHS>().ToArray();
                 }
@@ -374,17 +249,18 @@ namespace QUATEVIA.API.PP.SSR
                 if (_REF_INFOS_COH_SEJ == null)
                     CreerListeCoherenceSej();
                 if (_REF_INFOS_COH_INTER == null)
-                    CreerListeCoherenceInter();
+                    CreerRefInfosCohInter();
                 if (_REF_INFOS_CTRL_CDARR == null)
-                    CreerListeCtrlCdArrond();
+                    CreerRefInfosCtrlCdArr();
 
                 // Building the error list recreates _ALERTES as an empty list, discarding any
-                // earlier alerts. The check below covers the case where errors already exist but
-                // alerts were cleared.
-                if (_INFOS_ERR == null)
+                // earlier alerts. The list is built while it is null or empty, so the LEG file is
+                // read on the first run too. The check below covers the case where errors already
+                // exist but alerts were cleared.
+                if (_INFOS_ERR == null || _INFOS_ERR.Count == 0)
                 {
                     _INFOS_ERR = new List<ErreurSSR>();
-                    CreerListeErreur();
+                    ConstituerErreursLegFile();
                     _ALERTES = new List<ErreurSSR>();
                 }
                 if (_ALERTES == null)
@@ -437,12 +313,12 @@ namespace QUATEVIA.API.PP.SSR
         private void CreerListeSejReferences()
         {
             var test = from o in _RHS
-                       group o by o.NumSej into idCode
+                       group o by o.sNumSej into idCode
                        select new
                        {
                            sNumSej = idCode.Key,
-                           iNumSemMax = idCode.Max(row => row.NumSeqRHS),
-                           lSomTailleBlocDates = idCode.Sum(row => long.Parse(row.DateActivite.ToString("yyyyMMdd")) + long.Parse(row.NumDossier) + long.Parse(row.NumFinesset) + long.Parse(row.Place19.ToString()) + long.Parse(row.CdArrond) + long.Parse(row.TypeActivite.ToString()) + long.Parse(row.TypeOperation.ToString()))
+                           iNumSemMax = idCode.Max(row => row.iNumSem),
+                           iNbRHS = idCode.Count()
                        };
 
             // These lists are filled and cleared at each stage but are never read afterwards;
@@ -453,23 +329,24 @@ namespace QUATEVIA.API.PP.SSR
                 liste.Add(info.sNumSej + ";" + info.iNumSemMax.ToString());
             }
 
-            // The join keeps, for each stay, only the RHS rows whose sequence number equals that
-            // stay's maximum. Two rows sharing the maximum sequence both come through, so one stay
-            // can yield several entries.
+            // The join keeps, for each stay, only the RHS rows whose week equals that stay's
+            // highest week. Two rows sharing the highest week both come through, so one stay can
+            // yield several entries.
             var test2 = from o1 in test
-                        join o2 in _RHS on o1.sNumSej equals o2.NumSej
-                        where o2.NumSeqRHS == o1.iNumSemMax
+                        join o2 in _RHS on o1.sNumSej equals o2.sNumSej
+                        where o2.iNumSem == o1.iNumSemMax
                         select new
                         {
-                            sNumSej = o2.NumSej,
-                            dtRHSEntree = o2.DateActivite,
-                            dtRHSSortie = o2.DateSortie,
-                            dtDefSortie = o2.DateSortie,
-                            sCPCommune = o2.CPCommune,
-                            sSexe = o2.Sexe.ToString(),
-                            sFinessetP0 = o2.NumFinesset,
-                            iNumSem = o2.NumSeqRHS,
-                            SomTailleBlocDates = o1.lSomTailleBlocDates
+                            sNumSej = o2.sNumSej,
+                            dtRHSEntree = o2.dDateEntSej,
+                            dtRHSSortie = o2.dDateSorSej,
+                            dtNaissance = o2.dDateNaissance,
+                            sTypeHosp = o2.sTypeHospit,
+                            sSexe = o2.sSexe,
+                            sAnnee = o2.sAnneeSem,
+                            iNumSem = o2.iNumSem,
+                            Ligne = o2.Ligne,
+                            iNbRHS = o1.iNbRHS
                         };
 
             liste.Clear();
@@ -478,21 +355,23 @@ namespace QUATEVIA.API.PP.SSR
                 liste.Add(info.sNumSej + ";" + info.iNumSem.ToString());
             }
 
-            // The inner join on TRA drops stays that have no TRA line, and multiplies entries when
-            // a stay appears on several TRA lines. _REF_INFOS_SEJ therefore holds only stays
-            // present in both files.
+            // The inner join on TRA, on the RHS line number, drops stays whose RHS has no TRA
+            // line. _REF_INFOS_SEJ therefore holds only stays present in both files.
             var test3 = from o1 in test2
-                        join o2 in _TRA on o1.sNumSej equals o2.NumSej
-                        where o1.sNumSej == o2.NumSej
+                        join o2 in _TRA on o1.Ligne equals o2.iNumLigne
+                        where o1.sNumSej == o2.sNumSej
                         select new RefInfosStabilite
                         {
                             sNumSej = o1.sNumSej,
-                            dtTRAEntree = o2.dtEntree,
-                            dtTRASortie = o2.dtSortie,
-                            sCPCommune = o1.sCPCommune,
+                            sNumSeqRHA = o2.sNumSeqRHA,
+                            iNumSeqRHS = o2.iNumSeqRHS,
+                            dDate_Ent_Sej = o1.dtRHSEntree,
+                            dDate_Sor_Sej = o1.dtRHSSortie,
+                            dDateNaiss = o1.dtNaissance,
+                            sTypeHosp = o1.sTypeHosp,
                             sSexe = o1.sSexe,
-                            sFinessetP0 = o1.sFinessetP0,
-                            iNumSeqRHS = o1.iNumSem
+                            sAnnee = o1.sAnnee,
+                            iNbRHS = o1.iNbRHS
                         };
 
             liste.Clear();
@@ -511,27 +390,21 @@ namespace QUATEVIA.API.PP.SSR
         /// </summary>
         private void CreerListeSejStabilite()
         {
-            // Every RHS row joined to every TRA row of the same stay: a stay with 3 RHS rows and 1
-            // TRA line yields 3 entries. The where clause repeats the join condition and filters
-            // nothing more. Postal code and sex come from TRA here.
+            // Every RHS row joined to its TRA line by the RHS line number: one entry per RHS. An
+            // RHS without a TRA line is dropped.
             var test = from o2 in _RHS
-                       join o1 in _TRA on o2.NumSej equals o1.NumSej
-                       where o1.NumSej == o2.NumSej
+                       join o1 in _TRA on o2.Ligne equals o1.iNumLigne
                        select new RefInfosStabilite
                        {
-                           sNumSej = o1.NumSej,
-                           dtTRAEntree = o1.dtEntree,
-                           dtTRASortie = o1.dtSortie,
-                           sCPCommune = o1.CP,
-                           sSexe = o1.Sexe,
-                           sFinessetP0 = o2.NumFinesset,
-                           iNumSeqRHS = o2.NumSeqRHS,
-                           Place02 = o2.Place02,
-                           DP = o2.DP,
-                           DR = o2.DR,
-                           Pivot = o2.Pivot,
-                           YRHA_Mem = o2.YRHA,
-                           YRHA_Sem = o2.YRHA
+                           sNumSej = o2.sNumSej,
+                           sNumSeqRHA = o1.sNumSeqRHA,
+                           iNumSeqRHS = o1.iNumSeqRHS,
+                           dDate_Ent_Sej = o2.dDateEntSej,
+                           dDate_Sor_Sej = o2.dDateSorSej,
+                           dDateNaiss = o2.dDateNaissance,
+                           sTypeHosp = o2.sTypeHospit,
+                           sSexe = o2.sSexe,
+                           sAnnee = o2.sAnneeSem
                        };
 
             _REF_INFOS_STAB = test.ToArray();
@@ -542,26 +415,26 @@ namespace QUATEVIA.API.PP.SSR
         /// </summary>
         private void CreerListeCoherenceSej()
         {
-            // The join is the same as in CreerListeSejStabilite, with the same row multiplication
-            // and missing-stay drop, but the result is typed RefInfosCohSej.
+            // The join is the same as in CreerListeSejStabilite, one entry per RHS, but the result
+            // is typed RefInfosCohSej.
             var test = from o1 in _RHS
-                       join o2 in _TRA on o1.NumSej equals o2.NumSej
-                       where o1.NumSej == o2.NumSej
+                       join o2 in _TRA on o1.Ligne equals o2.iNumLigne
                        select new RefInfosCohSej
                        {
-                           sNumSej = o1.NumSej,
-                           dtTRAEntree = o2.dtEntree,
-                           dtTRASortie = o2.dtSortie,
-                           sCPCommune = o2.CP,
-                           sSexe = o2.Sexe,
-                           sFinessetP0 = o1.NumFinesset,
-                           iNumSeqRHS = o1.NumSeqRHS,
-                           Place02 = o1.Place02,
-                           DP = o1.DP,
-                           DR = o1.DR,
-                           Pivot = o1.Pivot,
-                           YRHA_Mem = o1.YRHA,
-                           YRHA_Sem = o1.YRHA
+                           sNumSej = o1.sNumSej,
+                           sNumSeqRHA = o2.sNumSeqRHA,
+                           iNumSeqRHS = o2.iNumSeqRHS,
+                           sNumAdmin = o2.sNumAdmin,
+                           iNumSem = o1.iNumSem,
+                           sAnnee = o1.sAnneeSem,
+                           lJoursPres = o1.lJoursPres,
+                           sTypHosp = o1.sTypeHospit,
+                           sMvtEnt = o1.sMvtEnt,
+                           sMvtSor = o1.sMvtSor,
+                           dDate_Ent_UM = o1.dDateEntUm,
+                           dDate_Sor_UM = o1.dDateSorUm,
+                           dDate_Sor_Sej = o1.dDateSorSej,
+                           iLigne = o1.Ligne
                        };
 
             _REF_INFOS_COH_SEJ = test.ToArray();

@@ -1,38 +1,41 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
 using QUATEVIA.API.PP.SSR;
 using QUATEVIA.API.PP.SSR.CONTROLECOMP;
-using QUATEVIA.COMMUN.SBISSR.Model;
-using Avis_2017._05._28;
-using CtrlCompSSR.ORA;
-using CtrlCompSSR.REP.ANO;
-using CtrlCompSSR.REP.ANO.PCEP.CDA;
-using CtrlCompSSR.REP.ANO.PCEP.RHA;
-using CtrlCompSSR.REP.ANO.PCEP.RHS;
-using CtrlCompSSR.REP.ANO.PRH;
-using CtrlCompSSR.REP.ANO.PRH.CDA;
-using CtrlCompSSR.REP.ANO.PRH.RFA;
-using CtrlCompSSR.REP.ANO.PRH.RHA;
-using CtrlCompSSR.REP.ANO.PRH.RSA;
-using CtrlCompSSR.REP.ANO.PRH.TRA;
-using CtrlCompSSR.REP.SBIS;
-using CtrlCompSSR.TRA.ATR;
-using CtrlCompSSR.TRA.ATR.CDA;
-using CtrlCompSSR.TRA.ATR.RHA;
-using CtrlCompSSR.TRA.ATR.RSA;
-using CtrlCompSSR.TRA.ATR.TRA;
-using CtrlCompSSR.TRA.ATR.TRA.LDAP;
 using ErreurSSR = CtrlCompSSR.COMMUN.ErreurSSR;
 
 namespace QUATEVIA.API.PP.SSR
 {
     public partial class CtrlCompSSR
     {
+        /// <summary>
+        /// Bornes d'âge de début d'activité psy
+        /// </summary>
+        private const int AGE_Min_Psy = 16;
+        private const int AGE_Max_Psy = 18;
+
+        /// <summary>
+        /// Codes d'erreur des contrôles d'âge
+        /// </summary>
+        private static class Err
+        {
+            public const string CSSR551_1 = "CSSR551_1";
+            public const string CSSR552_1 = "CSSR552_1";
+            public const string CSSR583_1 = "CSSR583_1";
+        }
+
+        /// <summary>
+        /// Messages communs
+        /// </summary>
+        private static class COMMUN
+        {
+            public const string sInvalidOperationException = "Opération invalide pendant la constitution des erreurs d'âge.";
+        }
+
         /// <summary>
         /// Création des références d'informations de cohérence inter (jointure Trailer / ANO et référentiel de stabilité)
         /// </summary>
@@ -43,62 +46,22 @@ namespace QUATEVIA.API.PP.SSR
             var v_ANO = _ANO;
             var v_RefInfosCohInter = from InfoTRA in v_TRA
                                      join InfoANO in v_ANO
-                                     on InfoTRA.SejNum equals InfoANO.SejNum
-                                     group InfoTRA by new
+                                     on InfoTRA.sNumSeqRHA equals InfoANO.sNumRHA
+                                     join RefInfosStab in _REF_INFOS_SEJ
+                                     on InfoTRA.sNumSej equals RefInfosStab.sNumSej
+                                     select new CONTROLECOMP.RefInfosCohInter
                                      {
-                                         // Only distinct key combinations survive the grouping, so
-                                         // each combination of trailer and anomaly values gives at
-                                         // most one reference row, however many stays share it.
-                                         sEtaMftan = InfoTRA.EtaMtifan,
-                                         sIntGpmt = (InfoANO.IntGpmt.ToUpper().CompareTo(COMMUN.tGPMT_DENTAIRE) == 0)
-                                         ?
-                                         COMMUN.tDENTAIRE
-                                         :
-                                         (InfoANO.IntGpmt.ToUpper().CompareTo(COMMUN.tGPMT_AUTREINTBIO) == 0)
-                                         ?
-                                         COMMUN.tAUTREINTBIO
-                                         :
-                                         InfoTRA.Rhs22,
-                                         sIntPpsv = InfoANO.IntPpsv,
-                                         sIntPsrad = InfoANO.IntPsrad,
-                                         sIntPspsy = InfoTRA.IntPspsy
-                                     } into Groupe
-                                     select new
-                                     {
-                                         // The five keys are joined below as one pipe-separated
-                                         // string; a null part becomes an empty string, so null
-                                         // and empty values match each other.
-                                         sEtaMftan = Groupe.Key.sEtaMftan,
-                                         sIntGpmt = Groupe.Key.sIntGpmt,
-                                         sIntPpsv = Groupe.Key.sIntPpsv,
-                                         sIntPsrad = Groupe.Key.sIntPsrad,
-                                         sIntPspsy = Groupe.Key.sIntPspsy
-                                     }
-                                         into RefInfosCoherences_Inter_RHS
-                                         join RefInfosStab in _REF_INFOS_SEJ
-                                         on
-                                         RefInfosCoherences_Inter_RHS.sEtaMftan + "|" +
-                                         RefInfosCoherences_Inter_RHS.sIntGpmt + "|" +
-                                         RefInfosCoherences_Inter_RHS.sIntPpsv + "|" +
-                                         RefInfosCoherences_Inter_RHS.sIntPsrad + "|" +
-                                         RefInfosCoherences_Inter_RHS.sIntPspsy
-                                         equals
-                                         RefInfosStab.sEtaMftan + "|" +
-                                         RefInfosStab.sIntGpmt + "|" +
-                                         RefInfosStab.sIntPpsv + "|" +
-                                         RefInfosStab.sIntPsrad + "|" +
-                                         RefInfosStab.sIntPspsy
-                                         where RefInfosStab.iStab == (int)ETABLRESS.TyETABLRESS._SSR_Actif
-                                         select new CONTROLECOMP.RefInfosCohInter
-                                         {
-                                             // Only combinations whose reference row has the
-                                             // active SSR stability status are kept.
-                                             iEtaMftan = RefInfosCoherences_Inter_RHS.sEtaMftan,
-                                             iIntGpmt = RefInfosCoherences_Inter_RHS.sIntGpmt,
-                                             iIntPpsv = RefInfosCoherences_Inter_RHS.sIntPpsv,
-                                             iIntPsrad = RefInfosCoherences_Inter_RHS.sIntPsrad,
-                                             iIntPspsy = RefInfosCoherences_Inter_RHS.sIntPspsy
-                                         };
+                                         // One row per trailer line: the patient's anonymous
+                                         // number comes from ANO, the stay's type and dates from
+                                         // the stay reference.
+                                         sNumSeqRHA = InfoTRA.sNumSeqRHA,
+                                         iNumSeqRHS = InfoTRA.iNumSeqRHS,
+                                         sNumSej = InfoTRA.sNumSej,
+                                         sNumANO = InfoANO.sNumANO,
+                                         sTypHosp = RefInfosStab.sTypeHosp,
+                                         dDate_Ent_Sej = RefInfosStab.dDate_Ent_Sej,
+                                         dDate_Sor_Sej = RefInfosStab.dDate_Sor_Sej
+                                     };
             // ToArray runs the query at once, so later changes to the source collections do not
             // affect this array.
             _REF_INFOS_COH_INTER = v_RefInfosCohInter.ToArray();
@@ -112,22 +75,18 @@ namespace QUATEVIA.API.PP.SSR
         {
             var v_RHS = _RHS;
             var v_TRA = _TRA;
-            // GetRefArrStat is called up to three times per joined pair; only pairs whose result
-            // is one of the two stop-status codes are kept, and that same result is stored in
-            // iRef.
             var v_RefInfosCtrlCdArr = from InfoRHS in v_RHS
                                       join InfoTRA in v_TRA
-                                      on InfoRHS.SejNum equals InfoTRA.SejNum
-                                      where (sCONTROLEARRET.CONTROLEARRET.GetRefArrStat(InfoRHS, InfoTRA) == COMMUN.tERR_STAT_ARRET_N_CD) || (sCONTROLEARRET.CONTROLEARRET.GetRefArrStat(InfoRHS, InfoTRA) == COMMUN.tERR_STAT_ARRET_C_CD)
+                                      on InfoRHS.Ligne equals InfoTRA.iNumLigne
                                       select new CONTROLECOMP.RefInfosCtrlCdArr
                                       {
-                                          // One row is produced per matching RHS and trailer pair,
-                                          // so an RHS whose stay number appears several times in
-                                          // the trailer is repeated.
-                                          sNumSeqRHS = InfoRHS.NumeroSequentiel,
-                                          sModaMent = InfoRHS.ModaMent,
-                                          sDureExcep = InfoRHS.DureExcep,
-                                          iRef = sCONTROLEARRET.CONTROLEARRET.GetRefArrStat(InfoRHS, InfoTRA)
+                                          // One row per RHS, joined to its trailer line by the
+                                          // RHS line number, with the RHS's CdARR acts.
+                                          sNumSeqRHA = InfoTRA.sNumSeqRHA,
+                                          iNumSeqRHS = InfoTRA.iNumSeqRHS,
+                                          sNumSej = InfoTRA.sNumSej,
+                                          sTypeHosp = InfoRHS.sTypeHospit,
+                                          OlstCdArr = InfoRHS.lCdArr
                                       };
             _REF_INFOS_CTRL_CDARR = v_RefInfosCtrlCdArr.ToArray();
         }
@@ -143,13 +102,10 @@ namespace QUATEVIA.API.PP.SSR
                               select new
                               {
                                   // Each line must be at least 300 characters, otherwise Substring
-                                  // throws ArgumentOutOfRangeException; characters 3 to 17 hold
-                                  // the stay number, compared as an integer so leading zeros do
-                                  // not matter.
+                                  // throws ArgumentOutOfRangeException; characters 29 to 299 hold
+                                  // the line's codes, separated by spaces.
                                   ID = Enregistrements.Substring(0, 300),
-                                  LOF = (from Sequences in _TRA
-                                         where Convert.ToInt32(Sequences.SejNum) == Convert.ToInt32(Enregistrements.Substring(3, 15))
-                                         select Sequences.LDAP).ToArray()
+                                  LOF = Enregistrements.Substring(29, 271).Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
                               };
             foreach (var v_Sequence in v_Sequences)
             {
@@ -162,10 +118,9 @@ namespace QUATEVIA.API.PP.SSR
                 // This query is deferred and runs again for each error code of the line, so the
                 // trailer is scanned once per code.
                 var v_NumSej = from Sejour in _TRA
-                               where Convert.ToInt32(Sejour.NumeroSequentiel) == Convert.ToInt32(sNumSeqRHALocal)
-                               select new { sNumSej = Sejour.SejNum };
-                // One error entry is added per LDAP value of every trailer row matching the line's
-                // stay number, so duplicate stay numbers in the trailer duplicate the errors.
+                               where Convert.ToInt32(Sejour.sNumSeqRHA) == Convert.ToInt32(sNumSeqRHALocal)
+                               select new { sNumSej = Sejour.sNumSej };
+                // One error entry is added per code of the line.
                 foreach (var v_InfosErr in v_Sequence.LOF)
                 {
                     // First() throws InvalidOperationException when no trailer row has this
@@ -199,8 +154,8 @@ namespace QUATEVIA.API.PP.SSR
                                   (Sejours.sAgeGyneco != null && Enregistrements.sIntRef != null)
                                   select new ErreurSSR
                                   {
-                                      iNumSeqRHS = Sejours.NumeroSequentiel,
-                                      sNumSej = Sejours.sSejNum,
+                                      iNumSeqRHS = Sejours.iNumSeqRHS,
+                                      sNumSej = Sejours.sNumSej,
                                       sCode_Err = ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < Convert.ToInt32(AGE_Min_Psy))) && (Sejours.sAgeGyneco != null && Enregistrements.sIntRef != null)) ? Err.CSSR552_1 + Err.CSSR551_1 : ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < Convert.ToInt32(AGE_Min_Psy)))) ? Err.CSSR552_1 : Err.CSSR551_1
 
                                   };
@@ -237,8 +192,8 @@ namespace QUATEVIA.API.PP.SSR
                                   (Sejours.sAgeDebutActivitePsy != null)
                                   select new ErreurSSR
                                   {
-                                      iNumSeqRHS = Sejours.NumeroSequentiel,
-                                      sNumSej = Sejours.sSejNum,
+                                      iNumSeqRHS = Sejours.iNumSeqRHS,
+                                      sNumSej = Sejours.sNumSej,
                                       sCode_Err = Err.CSSR583_1
                                   };
                 _INFOS_ERR.AddRange(v_Sequences);
@@ -269,8 +224,8 @@ namespace QUATEVIA.API.PP.SSR
                                   (Sejours.sAgeGyneco != null)
                                   select new ErreurSSR
                                   {
-                                      iNumSeqRHS = Sejours.NumeroSequentiel,
-                                      sNumSej = Sejours.sSejNum,
+                                      iNumSeqRHS = Sejours.iNumSeqRHS,
+                                      sNumSej = Sejours.sNumSej,
                                       sCode_Err = Err.CSSR551_1
                                   };
                 _INFOS_ERR.AddRange(v_Sequences);
@@ -302,8 +257,8 @@ namespace QUATEVIA.API.PP.SSR
                                   (Sejours.sAgeDebutActivitePsy != null)
                                   select new ErreurSSR
                                   {
-                                      iNumSeqRHS = Sejours.NumeroSequentiel,
-                                      sNumSej = Sejours.sSejNum,
+                                      iNumSeqRHS = Sejours.iNumSeqRHS,
+                                      sNumSej = Sejours.sNumSej,
                                       sCode_Err = Err.CSSR552_1
                                   };
                 _INFOS_ERR.AddRange(v_Sequences);

@@ -245,7 +245,7 @@ namespace QUATEVIA.API.PP.SSR
 
         /// <summary>
         /// Checks each week record against the entry and exit dates of its unit. A result of 0 from
-        /// GetSemaineData runs the presence-day check for that date. A result of -1 for entry adds
+        /// CompareSemaines runs the presence-day check for that date. A result of -1 for entry adds
         /// CS2088, and a result of 1 for exit adds CS2089. Any other result adds nothing. The entry
         /// and exit checks are independent, so one record can raise errors from both.
         /// </summary>
@@ -268,10 +268,10 @@ namespace QUATEVIA.API.PP.SSR
                     var dtEntUM = refCoh.dDate_Ent_UM.Day.ToString("0/") + refCoh.dDate_Ent_UM.Month.ToString("0/") + refCoh.dDate_Ent_UM.Year.ToString("0000");
                     // The week number and year of the record are passed along with the date, so
                     // the result describes the date relative to this record's week.
-                    var sNumSemDtEntUM = GetSemaineData(dtEntUM, refCoh.iNumSem, refCoh.sAnnee);
+                    var sNumSemDtEntUM = CompareSemaines(dtEntUM, refCoh.iNumSem, refCoh.sAnnee);
 
                     var dateSortieUm = refCoh.dDate_Sor_UM.Day.ToString("0/") + refCoh.dDate_Sor_UM.Month.ToString("0/") + refCoh.dDate_Sor_UM.Year.ToString("0000");
-                    var sNumSemdtSortUM = GetSemaineData(dateSortieUm, refCoh.iNumSem, refCoh.sAnnee);
+                    var sNumSemdtSortUM = CompareSemaines(dateSortieUm, refCoh.iNumSem, refCoh.sAnnee);
 
                     // The entry result is tested only for 0 and -1, and the exit result only for 0
                     // and 1.

@@ -101,7 +101,7 @@ namespace QUATEVIA.API.PP.SSR
 				int entFinUM = 0;
 				int sortDebUM = 0;
 
-				entFinUM = GetNumSemaine(item.dDate_Ent_UM.Day.ToString(MiscMethods.FormatSejNum(1678)) + item.dDate_Ent_UM.Month.ToString(MiscMethods.FormatSejNum(1686)) + item.dDate_Ent_UM.Year.ToString(MiscMethods.FormatSejNum(1694)), item.iNumSem, item.sAnnee);
+				entFinUM = CompareSemaines(item.dDate_Ent_UM.Day.ToString(MiscMethods.FormatSejNum(1678)) + item.dDate_Ent_UM.Month.ToString(MiscMethods.FormatSejNum(1686)) + item.dDate_Ent_UM.Year.ToString(MiscMethods.FormatSejNum(1694)), item.iNumSem, item.sAnnee);
 
 				// A result of 0 is taken to mean the entry date falls in this week, so days before
 				// the entry day are cleared. Example: entry on Wednesday clears Monday and
@@ -109,7 +109,7 @@ namespace QUATEVIA.API.PP.SSR
 				if (entFinUM == 0)
 					lstTempTES = SetValuesToNonFinUM(lstTempTES, item.dDate_Ent_UM.DayOfWeek);
 
-				sortDebUM = GetNumSemaine(item.dDate_Sor_UM.Day.ToString(MiscMethods.FormatSejNum(1706)) + item.dDate_Sor_UM.Month.ToString(MiscMethods.FormatSejNum(1714)) + item.dDate_Sor_UM.Year.ToString(MiscMethods.FormatSejNum(1722)), item.iNumSem, item.sAnnee);
+				sortDebUM = CompareSemaines(item.dDate_Sor_UM.Day.ToString(MiscMethods.FormatSejNum(1706)) + item.dDate_Sor_UM.Month.ToString(MiscMethods.FormatSejNum(1714)) + item.dDate_Sor_UM.Year.ToString(MiscMethods.FormatSejNum(1722)), item.iNumSem, item.sAnnee);
 
 				// A result of 0 for the exit date clears the days after it. Example: exit on
 				// Thursday clears Friday to Sunday.

@@ -12,21 +12,11 @@ namespace QUATEVIA.API.PP.SSR
     /// Consistency checks across a patient's rehabilitation stays. Each check only appends to
     /// _ALERTES and never removes entries.
     /// </summary>
-    public class CtrlCompSSR
+    public partial class CtrlCompSSR
     {
-        private InfosTRA[] _TRA;
-        private RefInfosCohSej[] _REF_INFOS_COH_SEJ;
-        private RefInfosCohInter[] _REF_INFOS_COH_INTER;
-
-        /// <summary>
-        /// Output list. Each affected interruption record of a stay gets one entry per matching
-        /// _TRA row, carrying the check's error code.
-        /// </summary>
-        private List<ErreurSSR> _ALERTES;
-
         #region Incompatibilité de dates (2605, 2606)
         /// <summary>
-        /// Flags pairs of stays of the same patient (same sNumPmsi) where one stay's entry date
+        /// Flags pairs of stays of the same patient (same sNumANO) where one stay's entry date
         /// falls inside the other's entry-to-exit range.
         /// </summary>
         private void CtrlSSR_IncompatibiliteDate()
@@ -38,7 +28,7 @@ namespace QUATEVIA.API.PP.SSR
                                        select new RefInfosCohInter()
                                        {
                                            sNumSej = c.sNumSej,
-                                           sNumPmsi = c.sNumPmsi,
+                                           sNumANO = c.sNumANO,
                                            sTypHosp = c.sTypHosp,
                                            dDate_Ent_Sej = c.dDate_Ent_Sej = DateTime.ParseExact(c.dDate_Ent_Sej.ToString("dd/MM/yyyy"), "dd/MM/yyyy", null),
                                            dDate_Sor_Sej = c.dDate_Sor_Sej = DateTime.ParseExact(c.dDate_Sor_Sej.ToString("dd/MM/yyyy"), "dd/MM/yyyy", null),
@@ -60,17 +50,17 @@ namespace QUATEVIA.API.PP.SSR
                 // afterwards, so duplicates do no harm.
                 ArrayList SejetInter = new ArrayList();
 
-                foreach (var rhsRef in psInterruption.OrderBy(m => m.sNumPmsi).ThenBy(m => m.dDate_Ent_Sej))
+                foreach (var rhsRef in psInterruption.OrderBy(m => m.sNumANO).ThenBy(m => m.dDate_Ent_Sej))
                 {
-                    var psAutreSejetMemePatient = lstInterruption.Where(m => m.sNumPmsi == rhsRef.sNumPmsi);
+                    var psAutreSejetMemePatient = lstInterruption.Where(m => m.sNumANO == rhsRef.sNumANO);
                     foreach (var itemSej in _REF_INFOS_COH_SEJ.Where(m => m.sNumSej == rhsRef.sNumSej))
                     {
                         foreach (var itemAutreSej in psAutreSejetMemePatient.OrderBy(m => m.dDate_Ent_Sej))
                         {
                             if (itemAutreSej.sNumSej != rhsRef.sNumSej)
                             {
-                                if (QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_DEFAUT.Contains(rhsRef.sTypHosp) && QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_INCOMP.Contains(itemAutreSej.sTypHosp)
-                                         || QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_INCOMP.Contains(itemAutreSej.sTypHosp) && QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_DEFAUT.Contains(rhsRef.sTypHosp))
+                                if (QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_COMP.Contains(rhsRef.sTypHosp) && QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_INCOMP.Contains(itemAutreSej.sTypHosp)
+                                         || QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_INCOMP.Contains(itemAutreSej.sTypHosp) && QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_COMP.Contains(rhsRef.sTypHosp))
                                 {
                                     // Both bounds are inclusive. For example, with a reference
                                     // stay from 01/10 to 05/10, another stay entering on 05/10
@@ -119,7 +109,7 @@ namespace QUATEVIA.API.PP.SSR
                                      select new RefInfosCohInter()
                                      {
                                          sNumSej = c.sNumSej,
-                                         sNumPmsi = c.sNumPmsi,
+                                         sNumANO = c.sNumANO,
                                          sTypHosp = c.sTypHosp,
                                          dDate_Ent_Sej = c.dDate_Ent_Sej = DateTime.ParseExact(c.dDate_Ent_Sej.ToString("dd/MM/yyyy"), "dd/MM/yyyy", null),
                                          dDate_Sor_Sej = c.dDate_Sor_Sej = DateTime.ParseExact(c.dDate_Sor_Sej.ToString("dd/MM/yyyy"), "dd/MM/yyyy", null),
@@ -137,9 +127,9 @@ namespace QUATEVIA.API.PP.SSR
                 ArrayList SejetInter = new ArrayList();
                 List<DayOfWeek> lJoursPres = new List<DayOfWeek>();
 
-                foreach (var rhsRef in psInterruption.OrderBy(m => m.sNumPmsi).ThenBy(m => m.dDate_Ent_Sej))
+                foreach (var rhsRef in psInterruption.OrderBy(m => m.sNumANO).ThenBy(m => m.dDate_Ent_Sej))
                 {
-                    var psAutreSejetMemePatient = lstInterruption.Where(m => m.sNumPmsi == rhsRef.sNumPmsi);
+                    var psAutreSejetMemePatient = lstInterruption.Where(m => m.sNumANO == rhsRef.sNumANO);
                     foreach (var hebdo in _REF_INFOS_COH_SEJ.Where(m => m.sNumSej == rhsRef.sNumSej))
                     {
                         // These are the presence days of the reference stay's weekly record. Each

@@ -103,24 +103,17 @@ namespace QUATEVIA.API.PP.SSR
         {
             try
             {
-                Run_SSR_2();
-                Run_SSR_3();
-                Run_SSR_6();
-                Run_SEN_3();
-                Run_SSR_FP28();
-                Run_SSR_FP33();
-                Run_SSR_FP34();
-                Run_SCR_02();
-                Run_SRC_04();
-                Run_SSR_FP66();
-                Run_SSR_FP67();
-                Run_SSR_FP68();
-                Run_SSR_FP73();
-                Run_SSR_FP70();
+                verifierFichier();
+                ChargerTablesReference();
+                CoherenceSejSem();
+                CoherenceSejJour();
+                CoherenceJourUM();
+                VerifierOblSejHebSplitter();
+                RecupererInformationsActes();
+                VerifierExclusions();
+                CtrlSSR_IncompatibiliteDate();
+                CtrlSSR_IncompatibiliteJourPresenceinterruption();
                 Run_SSR_CON_1();
-                Run_SSR_FP84();
-                Run_SSR_FP85();
-                Run_SSR_FP86();
                 Run_SSR_Analyse();
             }
             catch (Exception err)
@@ -160,11 +153,10 @@ namespace QUATEVIA.API.PP.SSR
         {
             try
             {
-                SisenNumSejNull();
                 // From here on, alerts are also in _INFOS_ERR. The log receives both lists.
                 _INFOS_ERR.AddRange(_ALERTES);
                 Run_SSR_SHA();
-                Run_SIVSS_VERIFICATION();
+                WriteControlFileErr();
             }
             catch (Exception ex)
             {
@@ -189,7 +181,7 @@ namespace QUATEVIA.API.PP.SSR
             {
                 var arrayOfRhaColl = File.ReadAllLines(RHAFile, Encoding.Default);
                 // OfType drops records for which the parser returns null.
-                infosRhaColl = arrayOfRhaColl.Select(x => InfosRHA.GetInfosRHAfromLigneRHA(x)).OfType<InfosRHA>().ToArray();
+                infosRhaColl = arrayOfRhaColl.Select(x => InfosRHA.Parse(x)).OfType<InfosRHA>().ToArray();
 
                 sr = new StreamReader(SHAFile + Properties.Resources.TRANSFERT003, Encoding.Default);
                 sw = new StreamWriter(SHAFile, false, Encoding.Default);
@@ -202,7 +194,7 @@ namespace QUATEVIA.API.PP.SSR
                     {
                         var infosShaCurr = InfosSHA.Parse(strLine);
                         var lstInfosRhaCurr = infosRhaColl
-                            .Where(rh => rh.sNumSej.Equals(infosShaCurr.sNumSej))
+                            .Where(rh => rh.sNumSeqRHA.Equals(infosShaCurr.sNumSeqRHA))
                             .Select(rh => rh);
 
                         // Throws on a line shorter than 42 characters. The catch below wraps it
@@ -212,13 +204,13 @@ namespace QUATEVIA.API.PP.SSR
                         // Number of distinct non-empty sCmc values, zero-padded to 5 digits. For
                         // example, 3 categories gives "00003".
                         strLineSave.Append(lstInfosRhaCurr
-                            .Select(rha => new { CmcCurr = rha.sCmc })
+                            .Select(rha => new { CmcCurr = rha.sCMC })
                             .Where(c => !string.IsNullOrEmpty(c.CmcCurr))
                             .Distinct()
                             .Count().ToString("D5"));
 
                         strLineSave.Append(lstInfosRhaCurr
-                            .Select(rha => new { GmdCurr = rha.sCmd })
+                            .Select(rha => new { GmdCurr = rha.sGMD })
                             .Where(g => !string.IsNullOrEmpty(g.GmdCurr))
                             .Distinct()
                             .Count().ToString("D5"));
@@ -226,30 +218,30 @@ namespace QUATEVIA.API.PP.SSR
                         // Anonymous types compare by value, so Distinct merges identical codes.
                         // Output follows the sorted code order.
                         var groupRhaCurrCmc = lstInfosRhaCurr
-                            .Select(rha => new { CmcCurr = rha.sCmc })
+                            .Select(rha => new { CmcCurr = rha.sCMC })
                             .Where(c => !string.IsNullOrEmpty(c.CmcCurr))
                             .OrderBy(c => c.CmcCurr)
                             .Distinct();
                         foreach (var groupage in groupRhaCurrCmc)
                         {
                             var jnrsCmc = lstInfosRhaCurr
-                                .Where(rha => rha.sNumSej.Equals(infosShaCurr.sNumSej) && rha.sCmc == groupage.CmcCurr)
-                                .Select(rha => new { NbJrsCmc = rha.iNbJours });
+                                .Where(rha => rha.sNumSeqRHA.Equals(infosShaCurr.sNumSeqRHA) && rha.sCMC == groupage.CmcCurr)
+                                .Select(rha => new { NbJrsCmc = rha.lJoursPres.Count });
                             // Each block is the summed days, 5 digits, followed by the code. For
                             // example, two records of code X with 3 and 4 days give "00007X".
                             strLineSave.Append(jnrsCmc.Sum(j => j.NbJrsCmc).ToString("D5") + groupage.CmcCurr);
                         }
 
                         var groupRhaCurrGmd = lstInfosRhaCurr
-                            .Select(rha => new { GmdCurr = rha.sCmd })
+                            .Select(rha => new { GmdCurr = rha.sGMD })
                             .Where(g => !string.IsNullOrEmpty(g.GmdCurr))
                             .OrderBy(g => g.GmdCurr)
                             .Distinct();
                         foreach (var groupage in groupRhaCurrGmd)
                         {
                             var jnrsGmd = lstInfosRhaCurr
-                                .Where(rha => rha.sNumSej.Equals(infosShaCurr.sNumSej) && rha.sCmd == groupage.GmdCurr)
-                                .Select(rha => new { NbJrsGmd = rha.iNbJours });
+                                .Where(rha => rha.sNumSeqRHA.Equals(infosShaCurr.sNumSeqRHA) && rha.sGMD == groupage.GmdCurr)
+                                .Select(rha => new { NbJrsGmd = rha.lJoursPres.Count });
                             strLineSave.Append(jnrsGmd.Sum(j => j.NbJrsGmd).ToString("D5") + groupage.GmdCurr);
                         }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using QUATEVIA.API.PP.SSR.CONTROLECOMP;
-using QUATEVIA.API.Logging;
 using QUATEVIA.API.PP.COMMUN;
 
 namespace QUATEVIA.API.PP.SSR

@@ -1,19 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using System.Windows.Forms;
-using ScanPMSI.PMSI;
-using QUATEVIA.API.PP.Commun.Files;
-using QUATEVIA.API.PP.Commun.Errors;
-using E_CZ_VLDT = QUATEVIA.API.PP.PMSI.Configuration.Validation.TypeValidation;
 using QUATEVIA.API.PP.SSR.CONTROLECOMP;
 using CtrlCompSSR.COMMUN;
-using CtrlCompSSR.VERSION;
-using CtrlCompSSR.VALIDATION;
-using ResourcesLib;
-using QUATEVIA.API.PP.Commun;
 using System.ComponentModel.Design;
-using QUATEVIA.API.PP.Commun.Errors.Collections;
-using LyceeFrame.Commun.File;
 
 namespace QUATEVIA.API.PP.SSR
 {

@@ -82,6 +82,16 @@ namespace QUATEVIA.API.PP.SSR.CONTROLECOMP
                 _iNumLigne = value;
             }
         }
+        /// <summary>
+        /// Numéro de séquence RHA en entier
+        /// </summary>
+        public int iNumRHA
+        {
+            get
+            {
+                return Convert.ToInt32(_sNumSeqRHA);
+            }
+        }
         #endregion
 
         #region Constructeurs
@@ -250,7 +260,16 @@ namespace QUATEVIA.API.PP.SSR.CONTROLECOMP
         public string sSexe;
         public DateTime dDate_Ent_Sej;
         public DateTime dDate_Sor_Sej;
+        public int iNbRHS;
 
+        //groupement, GMT, âges et intervenant de référence
+        public string sDefGroupementTypo;
+        public string sConstGroupementTypo;
+        public string sGMT;
+        public string sDefGMT;
+        public string sAgeGyneco;
+        public string sAgeDebutActivitePsy;
+        public string sIntRef;
     }
 
     /// <summary>
@@ -286,6 +305,7 @@ namespace QUATEVIA.API.PP.SSR.CONTROLECOMP
     public class RefInfosCohInter
     {
         public string sNumSeqRHA;
+        public int iNumSeqRHS;
         public string sNumSej;
         public string sNumANO;
 
@@ -297,6 +317,10 @@ namespace QUATEVIA.API.PP.SSR.CONTROLECOMP
 
         public DateTime dDate_Ent_Sej;
         public DateTime dDate_Sor_Sej;
+
+        //paramètres de réadaptation récupérés
+        public bool LRecupParamRehabA;
+        public bool LRecupParamRehabP;
     }
 
     /// <summary>

@@ -47,6 +47,8 @@ namespace QUATEVIA.API.PP.SSR.CONTROLECOMP
         private List<DayOfWeek> _lJoursPres;        
         private string _sCodeRetour;
         private string _sIVA;
+        private long _ligne;
+        private long _iLigDeb;
 
         #region properties
         public string sNumSeqRHA
@@ -89,6 +91,18 @@ namespace QUATEVIA.API.PP.SSR.CONTROLECOMP
         {
             get { return _sIVA; }
             set { _sIVA = value; }
+        }
+
+        public long Ligne
+        {
+            get { return _ligne; }
+            set { _ligne = value; }
+        }
+
+        public long iLigDeb
+        {
+            get { return _iLigDeb; }
+            set { _iLigDeb = value; }
         }
 
         #endregion properties
