@@ -292,7 +292,7 @@ namespace QUATEVIA.API.PP.SSR
 			{
 				var infosTRA = from m in _REF_INFOS_COH_SEJ
 							   join m2 in _TRA
-							   on m.sNumSeqRHA equals m2.sNumSeqRHA
+							   on m.iLigne equals m2.iNumLigne
 							   select new { m.sNumSej, m.iNumSeqRHS, m.sNumSeqRHA, m2.sNumAdmin };
 
 				foreach (var item in infosTRA)
