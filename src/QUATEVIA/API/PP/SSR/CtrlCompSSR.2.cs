@@ -191,9 +191,9 @@ namespace QUATEVIA.API.PP.SSR
                 if (string.IsNullOrEmpty(TraFile) || !File.Exists(TraFile))
                     throw new FileNotFoundException("Le fichier des TRA n'existe pas :", TraFile);
                 if (string.IsNullOrEmpty(LegFile) || !File.Exists(LegFile))
-                    throw new FileNotFoundException("Le fichier des RHA n'existe pas :", LegFile);
+                    throw new FileNotFoundException("Le fichier LEG n'existe pas :", LegFile);
                 if (string.IsNullOrEmpty(AnoFile) || !File.Exists(AnoFile))
-                    throw new FileNotFoundException("Le fichier des RHA n'existe pas :", AnoFile);
+                    throw new FileNotFoundException("Le fichier ANO n'existe pas :", AnoFile);
             }
             catch (Exception ex)
             {
