@@ -29,6 +29,7 @@ namespace CtrlCompSSR.Tests
         {
             using var j = new Jeu();
             j.Sejour("1000001", "1", (E, S, 10, "1111100"), (E, S, 11, "1111100"));
+            j.Sejour("1000002", "1", (E, S, 12, "1110000"));
             j.Leg("1000001", 1, "R801", "S600");
             j.Executer();
 
@@ -39,14 +40,20 @@ namespace CtrlCompSSR.Tests
             Assert.Equal(new[]
             {
                 "123456789;03;2024;1000001;1,3\t2154,R801,S600,",
-                "123456789;03;2024;1000001;2,1\t2154,"
+                "123456789;03;2024;1000001;2,1\t2154,",
+                "123456789;03;2024;1000002;1,1\t2154,"
             }, File.ReadAllLines(j.Chemin("detail.log")));
             Assert.Equal(new[]
             {
                 "1234567890320241000001000013" + "2154R801S600",
-                "1234567890320241000001000021" + "2154"
+                "1234567890320241000001000021" + "2154",
+                "1234567890320241000002000011" + "2154"
             }, File.ReadAllLines(j.Chemin("ssr.legdef")));
-            Assert.Equal(new[] { j.SHA[0] + "00001" + "00001" + "00010" + "08" + "00010" + "0801A" }, File.ReadAllLines(j.Chemin("ssr.sha")));
+            Assert.Equal(new[]
+            {
+                j.SHA[0] + "00001" + "00001" + "00010" + "08" + "00010" + "0801A",
+                j.SHA[1] + "00001" + "00001" + "00003" + "08" + "00003" + "0801A"
+            }, File.ReadAllLines(j.Chemin("ssr.sha")));
             Assert.False(File.Exists(j.Chemin("ssr.sha.bak")));
         }
 
