@@ -180,7 +180,7 @@ namespace QUATEVIA.API.PP.SSR
             try
             {
                 var arrayOfRhaColl = File.ReadAllLines(RHAFile, Encoding.Default);
-                // OfType drops records for which the parser returns null.
+                // Parse throws on a line shorter than 108 characters; the catch below wraps it.
                 infosRhaColl = arrayOfRhaColl.Select(x => InfosRHA.Parse(x)).OfType<InfosRHA>().ToArray();
 
                 sr = new StreamReader(SHAFile + Properties.Resources.TRANSFERT003, Encoding.Default);
@@ -201,7 +201,7 @@ namespace QUATEVIA.API.PP.SSR
                         // and aborts the rewrite.
                         strLineSave.Append(strLine.Substring(0, 42));
 
-                        // Number of distinct non-empty sCmc values, zero-padded to 5 digits. For
+                        // Number of distinct non-empty sCMC values, zero-padded to 5 digits. For
                         // example, 3 categories gives "00003".
                         strLineSave.Append(lstInfosRhaCurr
                             .Select(rha => new { CmcCurr = rha.sCMC })

@@ -152,9 +152,9 @@ namespace QUATEVIA.API.PP.SSR
         }
 
         /// <summary>
-        /// Returns 1 if gFinAnnee/gSemaine2 comes after the year and month of gSemaine1, -1 if
+        /// Returns 1 if gFinAnnee/gSemaine2 comes after the ISO year and week of gSemaine1, -1 if
         /// before, and 0 if the same. This takes the first four digits of CalculNumSem's result as
-        /// the year and the next two as the month.
+        /// the year and the next two as the week.
         /// </summary>
         private Int32 CompareSemaines(string gSemaine1, int gSemaine2, string gFinAnnee)
         {
