@@ -8,7 +8,7 @@ namespace CtrlCompSSR.COMMUN
         {
             get
             {
-                return Assembly.GetExecutingAssembly().GetName().Version.ToString().Substring(0, 5);
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString(3);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace QUATEVIA.API.PP.SSR
 				// placeholder.
 				RefInfosCohSej prevItem = new RefInfosCohSej { sNumSej = MiscMethods.FormatSejNum(1550), iNumSem = -1 };
 
-				foreach (var item in infosSej.OrderBy(m => m.sNumSej).ThenBy(m => m.iNumSem))
+				foreach (var item in infosSej.OrderBy(m => m.sNumSej).ThenBy(m => m.sAnnee).ThenBy(m => m.iNumSem))
 				{
 
 					// alertIter counts consecutive absent days and is reset to zero on each
@@ -38,10 +38,12 @@ namespace QUATEVIA.API.PP.SSR
 					lstBoolCurr = gestionDateES(item);
 
 					// The carried-over days only count when the same stay continues into the very
-					// next week number; a change of stay or a skipped week resets them.
+					// next week, week 1 after the last week of the year included; a change of stay
+					// or a skipped week resets them.
 					if (item.sNumSej != prevItem.sNumSej)
 						lstBoolPrev = null;
-					else if (item.iNumSem != prevItem.iNumSem + 1)
+					else if (item.sAnnee == prevItem.sAnnee ? item.iNumSem != prevItem.iNumSem + 1
+						: item.iNumSem != 1 || prevItem.iNumSem != System.Globalization.ISOWeek.GetWeeksInYear(int.Parse(prevItem.sAnnee)))
 						lstBoolPrev = null;
 
 					if (lstBoolPrev != null)

@@ -60,7 +60,7 @@ namespace QUATEVIA.API.PP.SSR
                             if (itemAutreSej.sNumSej != rhsRef.sNumSej)
                             {
                                 if (QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_COMP.Contains(rhsRef.sTypHosp) && QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_INCOMP.Contains(itemAutreSej.sTypHosp)
-                                         || QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_INCOMP.Contains(itemAutreSej.sTypHosp) && QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_COMP.Contains(rhsRef.sTypHosp))
+                                         || QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_INCOMP.Contains(rhsRef.sTypHosp) && QUATEVIA.API.PP.COMMUN.Utils.DATE_DEB_COMP.Contains(itemAutreSej.sTypHosp))
                                 {
                                     // Both bounds are inclusive. For example, with a reference
                                     // stay from 01/10 to 05/10, another stay entering on 05/10

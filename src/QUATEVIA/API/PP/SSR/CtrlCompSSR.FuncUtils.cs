@@ -26,6 +26,7 @@ namespace QUATEVIA.API.PP.SSR
             string sCodeRetour = ""; // code retour GMD;
             string sIVA = "";
             string line = string.Empty;
+            bool bEcrit = false;
             var buf = new StringBuilder();
 
             try
@@ -54,8 +55,8 @@ namespace QUATEVIA.API.PP.SSR
                             if (!curr.sGMD.StartsWith("CR-BMS"))
                             {
                                 // On a marked record, a GMD value that does not start with
-                                // "CR-BMS" becomes a single space.
-                                sGMD = " ";
+                                // "CR-BMS" becomes blanks over the field's whole width.
+                                sGMD = new string(' ', InfosRHA.iTAILLE_GMD);
                             }
                             else
                                 sGMD = curr.sGMD;
@@ -70,8 +71,8 @@ namespace QUATEVIA.API.PP.SSR
                                 sCodeRetour = curr.sCodeRetour;
 
                             // Every marked record gets an IVA flag of "1", whatever it held
-                            // before.
-                            sIVA = "1";
+                            // before, padded to the field's width.
+                            sIVA = "1".PadRight(InfosRHA.iTAILLE_IVA);
                         }
                         else
                         {
@@ -92,6 +93,7 @@ namespace QUATEVIA.API.PP.SSR
                         buf.Remove(0, buf.Length);
                     }
                 }
+                bEcrit = true;
             }
             catch (Exception e)
             {
@@ -106,9 +108,8 @@ namespace QUATEVIA.API.PP.SSR
 
                 if (outfileRHA != null) { outfileRHA.Close(); }
 
-                // The ".retour" file is deleted even when the rewrite fails, so the ".bak" copy
-                // made first is the only copy left of the input.
-                if (File.Exists(RHAFile + ".retour")) { File.Delete(RHAFile + ".retour"); }
+                // The ".retour" file is deleted only once the rewrite has succeeded.
+                if (bEcrit && File.Exists(RHAFile + ".retour")) { File.Delete(RHAFile + ".retour"); }
             }
         }
 
