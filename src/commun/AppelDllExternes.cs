@@ -19,7 +19,7 @@ namespace commun
 
         //no_semaine
         [DllImport("nosem.dll", EntryPoint = "no_semaine", CallingConvention = CallingConvention.StdCall)]
-        static extern Int32 no_semaine(String RepTable);
+        static extern Int32 no_semaine(String sDate);
 
         public static int goGenrha(string FicEntree, string FicSortie, string Mois, string Annee, string TypTraitement, string VerGenrha, string RepSortie, string RepTable)
         {
@@ -38,13 +38,13 @@ namespace commun
         /// <summary>
         /// Calcule le numero de semaine
         /// </summary>
-        /// <param name="drep">lieu de la table finess en cours de traitement </param>
-        /// <returns>retourne un entier de type int32 code retour </returns>
-        public static Int32 CalculNumSem(string drep)
+        /// <param name="sDate">date au format j/m/aaaa</param>
+        /// <returns>retourne l'année et la semaine ISO au format aaaass</returns>
+        public static Int32 CalculNumSem(string sDate)
         {
             // No exception handling, so a missing nosem.dll surfaces as DllNotFoundException to
             // the caller.
-            return no_semaine(drep);
+            return no_semaine(sDate);
         }
     }
 }

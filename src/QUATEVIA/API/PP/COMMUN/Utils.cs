@@ -96,7 +96,7 @@ namespace QUATEVIA.API.PP.COMMUN
             int lastday;
             int lastmonth;
 
-            DateTime BeginningDate;
+            DateTime lastDate;
 
             try
             {
@@ -127,16 +127,16 @@ namespace QUATEVIA.API.PP.COMMUN
                         lastmonth = 12;
                         break;
                 }
-                BeginningDate = new DateTime(year, lastmonth, lastday);
+                lastDate = new DateTime(year, lastmonth, lastday);
             }
             catch 
             {
                 // An out-of-range year, such as 0, makes the constructor throw and gives 31
                 // December 2099.
-                BeginningDate = Utils.DATE_FIN_DEFAUT;
+                lastDate = Utils.DATE_FIN_DEFAUT;
             }
             
-            return BeginningDate;
+            return lastDate;
         }
 
         public static T SafeConvert<T>(string s, T defaultValue)

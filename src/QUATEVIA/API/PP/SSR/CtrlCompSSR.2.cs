@@ -312,7 +312,7 @@ namespace QUATEVIA.API.PP.SSR
         /// </summary>
         private void CreerListeSejReferences()
         {
-            var test = from o in _RHS
+            var semMaxParSej = from o in _RHS
                        group o by o.sNumSej into idCode
                        select new
                        {
@@ -322,9 +322,9 @@ namespace QUATEVIA.API.PP.SSR
                        };
 
             // These lists are filled and cleared at each stage but are never read afterwards;
-            // _REF_INFOS_SEJ comes only from test3.
+            // _REF_INFOS_SEJ comes only from refSejours.
             var liste = new List<string>();
-            foreach (var info in test)
+            foreach (var info in semMaxParSej)
             {
                 liste.Add(info.sNumSej + ";" + info.iNumSemMax.ToString());
             }
@@ -332,7 +332,7 @@ namespace QUATEVIA.API.PP.SSR
             // The join keeps, for each stay, only the RHS rows whose week equals that stay's
             // highest week. Two rows sharing the highest week both come through, so one stay can
             // yield several entries.
-            var test2 = from o1 in test
+            var rhsSemMax = from o1 in semMaxParSej
                         join o2 in _RHS on o1.sNumSej equals o2.sNumSej
                         where o2.iNumSem == o1.iNumSemMax
                         select new
@@ -350,14 +350,14 @@ namespace QUATEVIA.API.PP.SSR
                         };
 
             liste.Clear();
-            foreach (var info in test2)
+            foreach (var info in rhsSemMax)
             {
                 liste.Add(info.sNumSej + ";" + info.iNumSem.ToString());
             }
 
             // The inner join on TRA, on the RHS line number, drops stays whose RHS has no TRA
             // line. _REF_INFOS_SEJ therefore holds only stays present in both files.
-            var test3 = from o1 in test2
+            var refSejours = from o1 in rhsSemMax
                         join o2 in _TRA on o1.Ligne equals o2.iNumLigne
                         where o1.sNumSej == o2.sNumSej
                         select new RefInfosStabilite
@@ -375,14 +375,14 @@ namespace QUATEVIA.API.PP.SSR
                         };
 
             liste.Clear();
-            foreach (var info in test3)
+            foreach (var info in refSejours)
             {
                 liste.Add(info.sNumSej + ";" + info.iNumSeqRHS.ToString());
             }
 
             // The queries are deferred, so the RHS grouping and both joins run here, and again at
             // each earlier foreach over the same query.
-            _REF_INFOS_SEJ = test3.ToArray();
+            _REF_INFOS_SEJ = refSejours.ToArray();
         }
 
         /// <summary>
@@ -392,7 +392,7 @@ namespace QUATEVIA.API.PP.SSR
         {
             // Every RHS row joined to its TRA line by the RHS line number: one entry per RHS. An
             // RHS without a TRA line is dropped.
-            var test = from o2 in _RHS
+            var refStabilite = from o2 in _RHS
                        join o1 in _TRA on o2.Ligne equals o1.iNumLigne
                        select new RefInfosStabilite
                        {
@@ -407,7 +407,7 @@ namespace QUATEVIA.API.PP.SSR
                            sAnnee = o2.sAnneeSem
                        };
 
-            _REF_INFOS_STAB = test.ToArray();
+            _REF_INFOS_STAB = refStabilite.ToArray();
         }
 
         /// <summary>
@@ -417,7 +417,7 @@ namespace QUATEVIA.API.PP.SSR
         {
             // The join is the same as in CreerListeSejStabilite, one entry per RHS, but the result
             // is typed RefInfosCohSej.
-            var test = from o1 in _RHS
+            var refCoherence = from o1 in _RHS
                        join o2 in _TRA on o1.Ligne equals o2.iNumLigne
                        select new RefInfosCohSej
                        {
@@ -437,7 +437,7 @@ namespace QUATEVIA.API.PP.SSR
                            iLigne = o1.Ligne
                        };
 
-            _REF_INFOS_COH_SEJ = test.ToArray();
+            _REF_INFOS_COH_SEJ = refCoherence.ToArray();
         }
     }
 }

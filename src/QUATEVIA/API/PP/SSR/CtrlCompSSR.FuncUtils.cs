@@ -153,18 +153,18 @@ namespace QUATEVIA.API.PP.SSR
         }
 
         /// <summary>
-        /// Returns 1 if gFinAnnee/gSemaine2 comes after the ISO year and week of gSemaine1, -1 if
+        /// Returns 1 if gFinAnnee/gSemaine comes after the ISO year and week of gDate, -1 if
         /// before, and 0 if the same. This takes the first four digits of CalculNumSem's result as
         /// the year and the next two as the week.
         /// </summary>
-        private Int32 CompareSemaines(string gSemaine1, int gSemaine2, string gFinAnnee)
+        private Int32 CompareSemaines(string gDate, int gSemaine, string gFinAnnee)
         {
             Int32 Res = 0;
 
             try
             {
-                Int32 IlNumSem = commun.AppelDllExternes.CalculNumSem(gSemaine1);
-                int MoisGauche = Convert.ToInt32(IlNumSem.ToString().Substring(4, 2));
+                Int32 IlNumSem = commun.AppelDllExternes.CalculNumSem(gDate);
+                int semaineGauche = Convert.ToInt32(IlNumSem.ToString().Substring(4, 2));
                 int anneeGauche = Convert.ToInt32(IlNumSem.ToString().Substring(0, 4));
 
                 if (Convert.ToInt32(gFinAnnee) > anneeGauche)
@@ -177,15 +177,15 @@ namespace QUATEVIA.API.PP.SSR
                 }
                 else if (Convert.ToInt32(gFinAnnee) == anneeGauche)
                 {
-                    if (gSemaine2 > MoisGauche)
+                    if (gSemaine > semaineGauche)
                     {
                         Res = 1;
                     }
-                    else if (gSemaine2 < MoisGauche)
+                    else if (gSemaine < semaineGauche)
                     {
                         Res = -1;
                     }
-                    else if (gSemaine2 == MoisGauche)
+                    else if (gSemaine == semaineGauche)
                     {
                         Res = 0;
                     }
