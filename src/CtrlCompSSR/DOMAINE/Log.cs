@@ -123,7 +123,7 @@ namespace CtrlCompSSR.DOMAINE
             #endregion
             try
             {
-                #region B. En-tête du fichier
+                #region En-tête du fichier
                 oSws.WriteLine("Résultat du contrôle Compatibilité et cohérence des données produites pour le PMSI - HOSPIT SSR");
                 oSws.WriteLine("---------------------------------------------------------------------------------------------");
                 oSws.WriteLine();
@@ -133,7 +133,7 @@ namespace CtrlCompSSR.DOMAINE
                 oSws.WriteLine();
                 #endregion
 
-                #region C. Synthèse
+                #region Synthèse
                 oSws.WriteLine("synthese");
                 #endregion
 

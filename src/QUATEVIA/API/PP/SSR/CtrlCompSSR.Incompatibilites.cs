@@ -23,7 +23,7 @@ namespace QUATEVIA.API.PP.SSR
         {
             try
             {
-                //1) on recupère les interruption et on cherche les date d'un séjour acceptable
+                // on recupère les interruption et on cherche les date d'un séjour acceptable
                 var psInterruption = from c in _REF_INFOS_COH_INTER
                                        select new RefInfosCohInter()
                                        {
@@ -104,7 +104,7 @@ namespace QUATEVIA.API.PP.SSR
         {
             try
             {
-                //1) on recupère les interruption et on cherche les date d'un séjour acceptable
+                // on recupère les interruption et on cherche les date d'un séjour acceptable
                 var psInterruption = from c in _REF_INFOS_COH_INTER
                                      select new RefInfosCohInter()
                                      {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text;
 using QUATEVIA.API.PP.SSR;
 using QUATEVIA.API.PP.SSR.CONTROLECOMP;
@@ -39,7 +38,6 @@ namespace QUATEVIA.API.PP.SSR
         /// <summary>
         /// Création des références d'informations de cohérence inter (jointure Trailer / ANO et référentiel de stabilité)
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreerRefInfosCohInter()
         {
             var v_TRA = _TRA;
@@ -70,7 +68,6 @@ namespace QUATEVIA.API.PP.SSR
         /// <summary>
         /// Création des des la jointure entre le RHS au Trailer
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CreerRefInfosCtrlCdArr()
         {
             var v_RHS = _RHS;
@@ -94,7 +91,6 @@ namespace QUATEVIA.API.PP.SSR
         /// <summary>
         /// Constitution des infos d'erreurs à partir des enregistrements du fichier LegFile
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConstituerErreursLegFile()
         {
             var v_ListEnr = System.IO.File.ReadAllLines(LegFile, Encoding.Default);
@@ -135,7 +131,6 @@ namespace QUATEVIA.API.PP.SSR
         /// <summary>
         /// Constitution des infos d'erreurs d'erreur de réferentiel d’âge gynécologique inexistant et d'âge de début d'activité psy inférieur au minimum
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConstituerErreursAgeGynecoEtPsy()
         {
             try
@@ -149,14 +144,14 @@ namespace QUATEVIA.API.PP.SSR
                                   equals
                                   Sejours.sAgeGyneco + "|" + Sejours.sAgeDebutActivitePsy
                                   where
-                                  (Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < Convert.ToInt32(AGE_Min_Psy)))
+                                  (Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < AGE_Min_Psy))
                                   ||
                                   (Sejours.sAgeGyneco != null && Enregistrements.sIntRef != null)
                                   select new ErreurSSR
                                   {
                                       iNumSeqRHS = Sejours.iNumSeqRHS,
                                       sNumSej = Sejours.sNumSej,
-                                      sCode_Err = ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < Convert.ToInt32(AGE_Min_Psy))) && (Sejours.sAgeGyneco != null && Enregistrements.sIntRef != null)) ? Err.CSSR552_1 + Err.CSSR551_1 : ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < Convert.ToInt32(AGE_Min_Psy)))) ? Err.CSSR552_1 : Err.CSSR551_1
+                                      sCode_Err = ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < AGE_Min_Psy)) && (Sejours.sAgeGyneco != null && Enregistrements.sIntRef != null)) ? Err.CSSR552_1 + Err.CSSR551_1 : ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < AGE_Min_Psy))) ? Err.CSSR552_1 : Err.CSSR551_1
 
                                   };
                 // AddRange enumerates the query here, so conversion errors surface at this call
@@ -175,7 +170,6 @@ namespace QUATEVIA.API.PP.SSR
         /// Flags with code CSSR583_1 the stays whose psy activity start age is below AGE_Max_Psy;
         /// the second null test repeats the first.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConstituerErreursAgeMaxPsy()
         {
             try
@@ -187,7 +181,7 @@ namespace QUATEVIA.API.PP.SSR
                                   equals
                                   Sejours.sAgeGyneco + "|" + Sejours.sAgeDebutActivitePsy
                                   where
-                                   ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < Convert.ToInt32(AGE_Max_Psy))))
+                                   ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < AGE_Max_Psy)))
                                   &&
                                   (Sejours.sAgeDebutActivitePsy != null)
                                   select new ErreurSSR
@@ -207,7 +201,6 @@ namespace QUATEVIA.API.PP.SSR
         /// Flags with code CSSR551_1 the stays with a gynecological age whose matching reference
         /// row has a non-null sIntRef.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConstituerErreursAgeGyneco()
         {
             try
@@ -240,7 +233,6 @@ namespace QUATEVIA.API.PP.SSR
         /// running this together with ConstituerErreursAgeGynecoEtPsy adds the same code twice for
         /// a stay.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConstituerErreursAgeMinPsy()
         {
             try
@@ -252,7 +244,7 @@ namespace QUATEVIA.API.PP.SSR
                                   equals
                                   Sejours.sAgeGyneco + "|" + Sejours.sAgeDebutActivitePsy
                                   where
-                                  ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < Convert.ToInt32(AGE_Min_Psy))))
+                                  ((Sejours.sAgeDebutActivitePsy != null && (Convert.ToInt32(Sejours.sAgeDebutActivitePsy) < AGE_Min_Psy)))
                                   &&
                                   (Sejours.sAgeDebutActivitePsy != null)
                                   select new ErreurSSR

@@ -33,7 +33,7 @@ namespace QUATEVIA.API.PP.SSR
 					// present day; the third consecutive absence (count already 2) raises the
 					// alert.
 					int alertIter = 0;
-					ErreurSSR curObj = new ErreurSSR { sNumSeqRHA = item.sNumSeqRHA, iNumSeqRHS = item.iNumSeqRHS, sCode_Err = MiscMethods.FormatSejNum(1568), sNumSej = item.sNumSej }; ;
+					ErreurSSR curObj = new ErreurSSR { sNumSeqRHA = item.sNumSeqRHA, iNumSeqRHS = item.iNumSeqRHS, sCode_Err = MiscMethods.FormatSejNum(1568), sNumSej = item.sNumSej };
 
 					lstBoolCurr = gestionDateES(item);
 
