@@ -268,14 +268,14 @@ namespace QUATEVIA.API.PP.SSR
                     var dtEntUM = refCoh.dDate_Ent_UM.Day.ToString("0/") + refCoh.dDate_Ent_UM.Month.ToString("0/") + refCoh.dDate_Ent_UM.Year.ToString("0000");
                     // The week number and year of the record are passed along with the date, so
                     // the result describes the date relative to this record's week.
-                    var sNumSemDtEntUM = CompareSemaines(dtEntUM, refCoh.iNumSem, refCoh.sAnnee);
+                    var iCompSemDtEntUM = CompareSemaines(dtEntUM, refCoh.iNumSem, refCoh.sAnnee);
 
                     var dateSortieUm = refCoh.dDate_Sor_UM.Day.ToString("0/") + refCoh.dDate_Sor_UM.Month.ToString("0/") + refCoh.dDate_Sor_UM.Year.ToString("0000");
-                    var sNumSemdtSortUM = CompareSemaines(dateSortieUm, refCoh.iNumSem, refCoh.sAnnee);
+                    var iCompSemDtSortUM = CompareSemaines(dateSortieUm, refCoh.iNumSem, refCoh.sAnnee);
 
                     // The entry result is tested only for 0 and -1, and the exit result only for 0
                     // and 1.
-                    if (sNumSemDtEntUM == 0)
+                    if (iCompSemDtEntUM == 0)
                     {
                         var jourDtEntUM = refCoh.dDate_Ent_UM.DayOfWeek;
                         // The returned list is the same one the record already held. The
@@ -283,7 +283,7 @@ namespace QUATEVIA.API.PP.SSR
                         // is made for the errors it adds.
                         refCoh.lJoursPres = AddJourPourDateEnt(jourDtEntUM, refCoh);
                     }
-                    else if (sNumSemDtEntUM == -1)
+                    else if (iCompSemDtEntUM == -1)
                     {
                         _INFOS_ERR.Add(new ErreurSSR()
                         {
@@ -294,14 +294,14 @@ namespace QUATEVIA.API.PP.SSR
                         });
                     }
 
-                    if (sNumSemdtSortUM == 0)
+                    if (iCompSemDtSortUM == 0)
                     {
                         var jourDtSortUm = refCoh.dDate_Sor_UM.DayOfWeek;
                         // As with entry, the record keeps its own list, and the call matters only
                         // for the CS2104 errors it can add.
                         refCoh.lJoursPres = AddJourPourDateSor(jourDtSortUm, refCoh);
                     }
-                    else if (sNumSemdtSortUM == 1)
+                    else if (iCompSemDtSortUM == 1)
                     {
                         _INFOS_ERR.Add(new ErreurSSR()
                         {
