@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using QUATEVIA.API.PP.SSR.CONTROLECOMP;
 using CtrlCompSSR.COMMUN;
 
